@@ -49,20 +49,40 @@ namespace Windows.Devices.AllJoyn
         /// </summary>
         public static Task<AllJoynAboutDataView> GetDataBySessionPortAsync(string uniqueName, AllJoynBusAttachment busAttachment, ushort sessionPort)
         {
-            lock (busAttachment.Gate)
+            lock (busAttachment.Network.Gate)
             {
-                var device = busAttachment.Find(uniqueName, sessionPort) ?? throw new InvalidOperationException("No About data from " + uniqueName);
+                var device = busAttachment.Network.Find(uniqueName, sessionPort) ?? throw new InvalidOperationException("No About data from " + uniqueName);
                 return Task.FromResult(new AllJoynAboutDataView { DeviceName = device.DeviceName });
             }
         }
     }
 
     /// <summary>
-    /// The bus that an app attaches to: the devices of the file that ALLJOYN_DEVICES names (unset or
-    /// missing: none), read again whenever the file changes.
+    /// The bus that an app attaches to: it reaches the devices of the file that ALLJOYN_DEVICES names.
     /// </summary>
     public sealed class AllJoynBusAttachment
     {
+        internal readonly AllJoynNetwork Network = AllJoynNetwork.Of(Environment.GetEnvironmentVariable("ALLJOYN_DEVICES"));
+
+        /// <summary>
+        /// Starts a watcher of one interface: every device announces again, and later new devices
+        /// announce to it too.
+        /// </summary>
+        public void Watch(string interfaceName, Action<AllJoynServiceInfo> added) => Network.Watch(interfaceName, added);
+
+        /// <summary>
+        /// Joins the session of one service of a device; null when the device or port is not there.
+        /// </summary>
+        public AllJoynSession JoinSession(AllJoynServiceInfo serviceInfo, string interfaceName) => Network.JoinSession(serviceInfo, interfaceName);
+    }
+
+    /// <summary>
+    /// The devices of one file (unset or missing: none), shared by every bus attachment of this
+    /// process, and read again whenever the file changes.
+    /// </summary>
+    internal sealed class AllJoynNetwork
+    {
+        private static readonly Dictionary<string, AllJoynNetwork> networks = new Dictionary<string, AllJoynNetwork>();
         internal readonly object Gate = new object();
         private readonly string path;
         private readonly Timer timer;
@@ -70,19 +90,25 @@ namespace Windows.Devices.AllJoyn
         private List<Device> devices = new List<Device>();
         private readonly List<(string Interface, Action<AllJoynServiceInfo> Added)> watchers = new List<(string, Action<AllJoynServiceInfo>)>();
 
-        public AllJoynBusAttachment()
+        public static AllJoynNetwork Of(string name)
         {
-            var name = Environment.GetEnvironmentVariable("ALLJOYN_DEVICES");
-            path = string.IsNullOrEmpty(name) ? null : Path.GetFullPath(name);
+            var path = string.IsNullOrEmpty(name) ? "" : Path.GetFullPath(name);
+            lock (networks)
+            {
+                if (!networks.TryGetValue(path, out var network))
+                    networks[path] = network = new AllJoynNetwork(path);
+                return network;
+            }
+        }
+
+        private AllJoynNetwork(string path)
+        {
+            this.path = path;
             Reload();
-            if (path != null)
+            if (path.Length > 0)
                 timer = new Timer(_ => Reload(), null, 200, 200);
         }
 
-        /// <summary>
-        /// Starts a watcher of one interface: every device announces again, and later new devices
-        /// announce to it too.
-        /// </summary>
         public void Watch(string interfaceName, Action<AllJoynServiceInfo> added)
         {
             List<Action> announce;
@@ -94,9 +120,6 @@ namespace Windows.Devices.AllJoyn
             announce.ForEach(a => a());
         }
 
-        /// <summary>
-        /// Joins the session of one service of a device; null when the device or port is not there.
-        /// </summary>
         public AllJoynSession JoinSession(AllJoynServiceInfo serviceInfo, string interfaceName)
         {
             lock (Gate)
@@ -131,7 +154,7 @@ namespace Windows.Devices.AllJoyn
                 string now;
                 try
                 {
-                    now = path != null && File.Exists(path) ? File.ReadAllText(path) : "";
+                    now = File.Exists(path) ? File.ReadAllText(path) : "";
                     if (now == text)
                         return;
                     next = Parse(now);
@@ -231,10 +254,10 @@ namespace Windows.Devices.AllJoyn
     /// </summary>
     public sealed class AllJoynSession
     {
-        private readonly AllJoynBusAttachment bus;
-        private readonly AllJoynBusAttachment.Service service;
+        private readonly AllJoynNetwork bus;
+        private readonly AllJoynNetwork.Service service;
 
-        internal AllJoynSession(AllJoynBusAttachment bus, AllJoynBusAttachment.Service service)
+        internal AllJoynSession(AllJoynNetwork bus, AllJoynNetwork.Service service)
         {
             this.bus = bus;
             this.service = service;
