@@ -154,14 +154,14 @@ namespace Windows.Devices.AllJoyn
                 string now;
                 try
                 {
-                    now = File.Exists(path) ? File.ReadAllText(path) : "";
+                    now = File.Exists(path) ? File.ReadAllText(path) : null;
                     if (now == text)
                         return;
                     next = Parse(now);
                 }
                 catch (Exception)
                 {
-                    return;     // a file that is being written: read it again on the next round
+                    return;     // a file that is being written (empty or cut short): read it again on the next round
                 }
                 text = now;
                 foreach (var gone in devices.Where(d => !next.Exists(n => n.UniqueName == d.UniqueName)))
@@ -200,7 +200,7 @@ namespace Windows.Devices.AllJoyn
         private List<Device> Parse(string json)
         {
             var list = new List<Device>();
-            if (json.Length == 0)
+            if (json == null)
                 return list;
             foreach (var d in JsonNode.Parse(json)["devices"].AsArray())
             {
