@@ -15,7 +15,7 @@ namespace Windows.Foundation
 
 namespace Windows.UI.Core
 {
-    public enum CoreDispatcherPriority { Idle = -2, Low = -1, Normal = 0, High = 1 }
+    public enum CoreDispatcherPriority { Normal = 0 }
 
     public delegate void DispatchedHandler();
 
@@ -128,13 +128,12 @@ namespace Windows.ApplicationModel.Activation
 
 namespace Windows.Storage.Streams
 {
-    public interface IRandomAccessStream : IDisposable { }
+    public interface IRandomAccessStream { }
 
     internal sealed class RandomAccessStream : IRandomAccessStream
     {
         public RandomAccessStream(Stream stream) { Stream = stream; }
         public Stream Stream { get; }
-        public void Dispose() => Stream.Dispose();
     }
 }
 

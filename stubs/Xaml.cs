@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.ApplicationModel;
@@ -29,7 +28,6 @@ namespace Windows.UI.Xaml
     {
         internal UnhandledExceptionEventArgs(Exception e) { Exception = e; }
         public Exception Exception { get; }
-        public string Message => Exception.Message;
         public bool Handled { get; set; }
     }
 
@@ -197,14 +195,7 @@ namespace Windows.UI.Xaml
 
     public sealed class DependencyPropertyChangedEventArgs
     {
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
-        {
-            Property = property;
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-        public DependencyProperty Property { get; }
-        public object OldValue { get; }
+        internal DependencyPropertyChangedEventArgs(object newValue) { NewValue = newValue; }
         public object NewValue { get; }
     }
 
@@ -250,7 +241,7 @@ namespace Windows.UI.Xaml
             if (Equals(old, value))
                 return;
             values[dp] = value;
-            dp.Metadata.PropertyChangedCallback?.Invoke(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+            dp.Metadata.PropertyChangedCallback?.Invoke(this, new DependencyPropertyChangedEventArgs(value));
             ValueChanged?.Invoke(dp);
         }
     }
@@ -413,9 +404,9 @@ namespace Windows.UI.Xaml.Controls
                 Content = type != null ? type.ActivateInstance() : Activator.CreateInstance(sourcePageType);
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(sourcePageType, e));
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(sourcePageType));
                 return false;
             }
         }
@@ -428,14 +419,8 @@ namespace Windows.UI.Xaml.Navigation
 
     public sealed class NavigationFailedEventArgs
     {
-        internal NavigationFailedEventArgs(Type sourcePageType, Exception exception)
-        {
-            SourcePageType = sourcePageType;
-            Exception = exception;
-        }
+        internal NavigationFailedEventArgs(Type sourcePageType) { SourcePageType = sourcePageType; }
         public Type SourcePageType { get; }
-        public Exception Exception { get; }
-        public bool Handled { get; set; }
     }
 }
 
@@ -443,7 +428,6 @@ namespace Windows.UI.Xaml.Markup
 {
     public interface IXamlType
     {
-        Type UnderlyingType { get; }
         object ActivateInstance();
     }
 
@@ -454,11 +438,7 @@ namespace Windows.UI.Xaml.Markup
         XmlnsDefinition[] GetXmlnsDefinitions();
     }
 
-    public struct XmlnsDefinition
-    {
-        public string XmlNamespace;
-        public string Namespace;
-    }
+    public struct XmlnsDefinition { }
 }
 
 namespace Windows.UI.Xaml.Media
@@ -468,7 +448,7 @@ namespace Windows.UI.Xaml.Media
 
 namespace Windows.UI.Xaml.Media.Imaging
 {
-    public enum BitmapCreateOptions { None = 0, IgnoreImageCache = 8 }
+    public enum BitmapCreateOptions { None = 0 }
 
     public class BitmapSource : ImageSource
     {
