@@ -60,6 +60,7 @@ public class AirconTests
     {
         using var app = Start(Unit(":ac.1", "Living", "false"));
         app.WaitFor("Living  26.5  55  [1] Off");
+        Thread.Sleep(1000);     // the state read at the start goes back to the unit through SetActive on the thread pool
 
         app.Set(0, 0, "Active", true);
 
