@@ -218,7 +218,8 @@ namespace Windows.UI.Xaml
         internal PropertyMetadata Metadata;
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata) =>
-            new DependencyProperty { Name = name, PropertyType = propertyType, Metadata = typeMetadata };
+            ownerType == null ? throw new ArgumentNullException(nameof(ownerType))
+            : new DependencyProperty { Name = name, PropertyType = propertyType, Metadata = typeMetadata };
     }
 
     public class DependencyObject

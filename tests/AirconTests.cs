@@ -1,4 +1,5 @@
 using System;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using com.example.JEM1427AirConditioner;
@@ -35,6 +36,15 @@ public class AirconTests
         app.Set(0, 1, "CurrentValue", 28);
 
         app.WaitFor("Living  28  55  [1] On");
+
+        // A unit that announces its temperature and humidity before its air-conditioner service
+        app.Devices["devices"].AsArray().Add(JsonNode.Parse(Device(":ac.2", "Bedroom",
+            Service("CurrentTemperature", "\"CurrentValue\":21.5"),
+            Service("CurrentHumidity", "\"CurrentValue\":44"),
+            Service("JEM1427AirConditioner", "\"Active\":true"))));
+        app.Save();
+
+        app.WaitFor("Bedroom  21.5  44  [2] On");
     }
 
     [Fact]

@@ -77,6 +77,9 @@ namespace AJAirconTest
             }
         }
         
+        // Static initializers run in textual order, so the owner type is set before the registrations read it.
+        static Type _thisType = typeof(AJAirconDevice);
+
         public static Windows.UI.Xaml.DependencyProperty TemperatureProperty = Windows.UI.Xaml.DependencyProperty.Register("Temperature", typeof(double), _thisType, new Windows.UI.Xaml.PropertyMetadata(default(double)));
         public double Temperature { get { return (double)this.GetValue(TemperatureProperty); } set { this.SetValue(TemperatureProperty, value); } }
 
@@ -199,6 +202,5 @@ namespace AJAirconTest
         }
         
         public AJAirconDeviceUI ui { get; set; }
-        static Type _thisType = typeof(AJAirconDevice);
     }
 }

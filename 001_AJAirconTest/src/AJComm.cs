@@ -44,8 +44,8 @@ namespace AJAirconTest
             AJAirconDevice dev = null;
 
             // Only the air-conditioner handler passes bCreate true, so it alone creates entries. A
-            // humidity or temperature service seen before its unit has an entry gets null here and
-            // is not joined.
+            // humidity or temperature service seen before its unit has an entry gets null here; its
+            // handler keeps it in servicesBeforeAircon until the entry is made.
             if ((!(AJAircons.TryGetValue(args.UniqueName, out dev)) && bCreate))
             {
                 // The entry and its UI row are registered before the About data is awaited. If
@@ -74,12 +74,24 @@ namespace AJAirconTest
         /// </summary>
         private static SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
 
+        /// <summary>
+        /// Humidity and temperature services announced before their unit's air-conditioner service,
+        /// by unique name; the air-conditioner handler hands them on once the unit's entry exists.
+        /// </summary>
+        private List<KeyValuePair<string, Action>> servicesBeforeAircon = new List<KeyValuePair<string, Action>>();
+
         private async void JEMA1427AirconWatcher_Added(JEM1427AirConditionerWatcher sender, AllJoynServiceInfo args)
         {
             await _semaphore.WaitAsync();
             try
             {
                 AJAirconDevice dev = await getDeviceByServiceInfo(args, true);
+                // Each kept handler waits for the lock, so it runs once this one has finished.
+                foreach (var service in servicesBeforeAircon.FindAll(s => s.Key == args.UniqueName))
+                {
+                    servicesBeforeAircon.Remove(service);
+                    service.Value();
+                }
                 // A repeated Added for a unit that already has an air-conditioner consumer does
                 // not join a second session.
                 if (dev.Consumers.Aircon == null)
@@ -138,8 +150,10 @@ namespace AJAirconTest
             try
             {
                 AJAirconDevice dev = await getDeviceByServiceInfo(args, false);
-                // Skips a null entry, which means no air-conditioner entry exists yet, and skips a
-                // unit whose humidity consumer is already joined.
+                // A null entry means no air-conditioner entry exists yet: the service is kept until
+                // it does. A unit whose humidity consumer is already joined is skipped.
+                if (dev == null)
+                    servicesBeforeAircon.Add(new KeyValuePair<string, Action>(args.UniqueName, () => CurrentHumidityWatcher_Added(sender, args)));
                 if ((dev != null) && dev.Consumers.CurrentHumidity == null)
                 {
                     var result = await com.example.CurrentHumidity.CurrentHumidityConsumer.JoinSessionAsync(args, sender);
@@ -162,8 +176,10 @@ namespace AJAirconTest
             try
             {
                 AJAirconDevice dev = await getDeviceByServiceInfo(args, false);
-                // Same rule as the humidity handler: it needs an existing entry and does not join
+                // Same rule as the humidity handler: it waits for an existing entry and does not join
                 // twice.
+                if (dev == null)
+                    servicesBeforeAircon.Add(new KeyValuePair<string, Action>(args.UniqueName, () => CurrentTemperatureWatcher_Added(sender, args)));
                 if ((dev != null) && dev.Consumers.CurrentTemperature == null)
                 {
                     var result = await com.example.CurrentTemperature.CurrentTemperatureConsumer.JoinSessionAsync(args, sender);

@@ -46,14 +46,16 @@ namespace AllJoynCameraTest
         /// <summary>
         /// モーションセンサのイベントハンドラ
         /// </summary>
-        private void AJDevices_MotionSensorEventReceived(AJCameraDevice sender, bool bMoving)
+        private async void AJDevices_MotionSensorEventReceived(AJCameraDevice sender, bool bMoving)
         {
             // 動くものを検知したらプレビュー表示する
             if (bMoving && sender.AutoCaptureEnableOnMotionSensorEvent)
             {
-                // Runs on whatever thread delivered the sensor signal, since this handler does not
-                // go through the dispatcher.
-                textBlock_Status.Text = "モーションセンサ撮影：データ取得中..";
+                // The sensor signal may come on a bus thread, so the text is set on the UI dispatcher.
+                await this.coreDispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, () =>
+                {
+                    textBlock_Status.Text = "モーションセンサ撮影：データ取得中..";
+                });
 
                 // 静止画像を撮る
                 sender.takePictureAsync();
