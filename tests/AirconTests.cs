@@ -8,7 +8,7 @@ using Xunit;
 using static Json;
 
 /// <summary>
-/// 001_AJAirconTest as it starts: J1–J5.
+/// 001_AJAirconTest as it starts, one test per job.
 /// </summary>
 public class AirconTests
 {
@@ -20,7 +20,7 @@ public class AirconTests
     private static RunningApp Start(params string[] units) => new RunningApp(typeof(AJAirconTest.MainPage), Devices(units));
 
     [Fact]
-    public void J1_units_are_listed_by_name()
+    public void Units_are_listed_by_name()
     {
         using var app = Start(Unit(":ac.1", "Living", "false"), Unit(":ac.2", "Bedroom", "false"));
 
@@ -28,7 +28,7 @@ public class AirconTests
     }
 
     [Fact]
-    public void J2_the_row_shows_the_unit_s_readings_and_state_and_keeps_them_current()
+    public void The_row_shows_the_unit_s_readings_and_state_and_keeps_them_current()
     {
         using var app = Start(Unit(":ac.1", "Living", "true"));
         app.WaitFor("Living  26.5  55  [1] On");
@@ -48,7 +48,7 @@ public class AirconTests
     }
 
     [Fact]
-    public async Task J3_the_toggle_switches_the_unit()
+    public async Task The_toggle_switches_the_unit()
     {
         using var app = Start(Unit(":ac.1", "Living", "false"));
         app.WaitFor("Living  26.5  55  [1] Off");
@@ -66,7 +66,7 @@ public class AirconTests
     }
 
     [Fact]
-    public void J4_the_row_follows_the_unit_s_Active_state()
+    public void The_row_follows_the_unit_s_Active_state()
     {
         using var app = Start(Unit(":ac.1", "Living", "false"));
         app.WaitFor("Living  26.5  55  [1] Off");
@@ -78,7 +78,7 @@ public class AirconTests
     }
 
     [Fact]
-    public void J5_a_unit_whose_session_is_lost_leaves_the_list()
+    public void A_unit_whose_session_is_lost_leaves_the_list()
     {
         using var app = Start(Unit(":ac.1", "Living", "false"), Unit(":ac.2", "Bedroom", "false"));
         app.WaitFor("Bedroom");

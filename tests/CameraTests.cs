@@ -4,7 +4,7 @@ using Xunit;
 using static Json;
 
 /// <summary>
-/// 002_AllJoynCameraTest as it starts: J6–J9.
+/// 002_AllJoynCameraTest as it starts, one test per job.
 /// </summary>
 public class CameraTests
 {
@@ -15,7 +15,7 @@ public class CameraTests
     private static RunningApp Start(params string[] cameras) => new RunningApp(typeof(AllJoynCameraTest.MainPage), Devices(cameras));
 
     [Fact]
-    public void J6_cameras_are_listed_by_name_and_each_motion_sensor_joins_its_own_camera()
+    public void Cameras_are_listed_by_name_and_each_motion_sensor_joins_its_own_camera()
     {
         using var app = Start(Camera(":cam.1", "Front door"), Camera(":cam.2", "Back door"));
         app.WaitFor(s => s.Contains("Front door  [1]") && s.Contains("Back door  [3]"), "both cameras");
@@ -29,7 +29,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J7_the_row_button_shows_that_camera_s_picture()
+    public void The_row_button_shows_that_camera_s_picture()
     {
         using var app = Start(Camera(":cam.1", "Front door"), Camera(":cam.2", "Back door"));
         app.WaitFor("Back door");
@@ -40,7 +40,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J8_motion_takes_a_picture_only_with_auto_capture_ticked()
+    public void Motion_takes_a_picture_only_with_auto_capture_ticked()
     {
         using var app = Start(Camera(":cam.1", "Front door"));
         app.WaitFor("Front door");
@@ -60,7 +60,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void J9_a_camera_whose_session_is_lost_leaves_the_list()
+    public void A_camera_whose_session_is_lost_leaves_the_list()
     {
         using var app = Start(Camera(":cam.1", "Front door"), Camera(":cam.2", "Back door"));
         app.WaitFor("Back door");

@@ -4,7 +4,7 @@ using Xunit;
 using static Json;
 
 /// <summary>
-/// 003_AllJoynSensorTest as it starts: J10–J13.
+/// 003_AllJoynSensorTest as it starts, one test per job.
 /// </summary>
 public class SensorTests
 {
@@ -19,7 +19,7 @@ public class SensorTests
         Devices(Box(":box.1", "Kitchen", "22.5", "120,-1"), Box(":box.2", "Garage", "8", "5")));
 
     [Fact]
-    public void J10_each_box_is_found_once_with_its_name()
+    public void Each_box_is_found_once_with_its_name()
     {
         using var app = Start();
 
@@ -30,7 +30,7 @@ public class SensorTests
     }
 
     [Fact]
-    public void J11_a_poll_lists_each_box_with_the_readings_of_the_file()
+    public void A_poll_lists_each_box_with_the_readings_of_the_file()
     {
         using var app = Start();
 
@@ -41,7 +41,7 @@ public class SensorTests
     }
 
     [Fact]
-    public void J12_motion_and_water_signals_append_an_event_naming_the_box()
+    public void Motion_and_water_signals_append_an_event_naming_the_box()
     {
         using var app = Start();
         app.Settle();
@@ -53,7 +53,7 @@ public class SensorTests
     }
 
     [Fact]
-    public void J13_a_box_removed_from_the_file_is_no_longer_polled()
+    public void A_box_removed_from_the_file_is_no_longer_polled()
     {
         using var app = Start();
         app.Settle();
