@@ -4,7 +4,6 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Core;
 using Windows.ApplicationModel.Core;
 using Windows.Devices.AllJoyn;
-using System.Collections.ObjectModel;
 
 namespace AllJoynSensorTest
 {
@@ -47,8 +46,8 @@ namespace AllJoynSensorTest
         private async void AJDevices_AJSensorEventReceived(object sender, AJSensorEvent args)
         {
             await this.coreDispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, () => {
-                (SensorLog.SensorEvents as Collection<AJSensorEvent>).Add(args);
-                this.listBox1.SelectedIndex = (SensorLog.SensorEvents as Collection<AJSensorEvent>).Count - 1;
+                SensorLog.SensorEvents.Add(args);
+                this.listBox1.SelectedIndex = SensorLog.SensorEvents.Count - 1;
                 // Scroll the list to the bottom
                 this.listBox1.ScrollIntoView(this.listBox1.SelectedItem);
             });
@@ -62,11 +61,11 @@ namespace AllJoynSensorTest
         {
             foreach (AJSensorData x in await AJDevices.getSensorDataAll())
             {
-                (SensorLog.SensorData as Collection<AJSensorData>).Add(x);
+                SensorLog.SensorData.Add(x);
             }
 
             // Scroll the list to the bottom
-            this.listBox.SelectedIndex = (SensorLog.SensorData as Collection<AJSensorData>).Count - 1;
+            this.listBox.SelectedIndex = SensorLog.SensorData.Count - 1;
             this.listBox.ScrollIntoView(this.listBox.SelectedItem);
         }
     }
