@@ -125,7 +125,7 @@ namespace AllJoynCameraTest
         public Task takePictureAsync()
         {
             // タスクを生成する
-            var task = Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 // Picture fetch depends on capture succeeding first; any non-Ok status on either
                 // step ends the task silently with no event.
@@ -137,7 +137,6 @@ namespace AllJoynCameraTest
                         this.OnCameraDataReceived(pictureResult.Data);
                 }
             });
-            return task;
         }
 
         /// <summary>

@@ -138,9 +138,8 @@ namespace AllJoynCameraTest
                     ajb = await AllJoynAboutDataView.GetDataBySessionPortAsync(args.UniqueName, busAttachment, args.SessionPort);
                     Device.DeviceName = ajb.DeviceName;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    Exception error = ex;
                 }
             }
             return Device;
