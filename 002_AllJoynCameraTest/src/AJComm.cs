@@ -123,9 +123,9 @@ namespace AllJoynCameraTest
                 };
 
                 // UI
-                AJCameraDeviceUI newDevice = new AJCameraDeviceUI(Device);
-                Device.ui = newDevice;
-                this.CamerasUI.Add(newDevice);
+                AJCameraDeviceUI newDeviceUI = new AJCameraDeviceUI(Device);
+                Device.ui = newDeviceUI;
+                this.CamerasUI.Add(newDeviceUI);
             }
 
             if (Device != null)
