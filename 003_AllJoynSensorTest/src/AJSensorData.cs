@@ -85,8 +85,8 @@ namespace AllJoynSensorTest
             }
             if (this.Consumers.CurrentHumidity != null)
             {
-                CurrentHumidityGetCurrentValueResult osHumidity = await this.Consumers.CurrentHumidity.GetCurrentValueAsync();
-                if (osHumidity.Status == AllJoynStatus.Ok) { res.Humidity = osHumidity.CurrentValue; }
+                CurrentHumidityGetCurrentValueResult humidity = await this.Consumers.CurrentHumidity.GetCurrentValueAsync();
+                if (humidity.Status == AllJoynStatus.Ok) { res.Humidity = humidity.CurrentValue; }
             }
             if (this.Consumers.MotionSensor != null)
             {
